@@ -520,14 +520,14 @@ namespace xbrl2docx {
       string s = "";
 
       nome_a = xbrl.child("itcc-ci:datianagraficidenominazione", -1);
-      if (nome_a == null || (s = nome_a.tag_value("contextref")) == "") {
+      if (nome_a == null || (s = nome_a.tag_value_not_empty("contextref")) == "") {
 
         nome_a = xbrl.child("itcc-ci:datianagraficipartitaiva", -1);
-        if (nome_a == null || (s = nome_a.tag_value("contextref")) == "") {
+        if (nome_a == null || (s = nome_a.tag_value_not_empty("contextref")) == "") {
 
           nome_a = xbrl.child("itcc-ci:datianagraficipartitaiva", -1);
           if (nome_a != null)
-            s = nome_a.tag_value("contextref");
+            s = nome_a.tag_value_not_empty("contextref");
         }
       }
 

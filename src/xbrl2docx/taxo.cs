@@ -169,7 +169,7 @@ namespace xbrl2docx
             // The table name is the file name, upper-cased and without ".CSV". For example,
             // "...\tb12.csv" gives "TB12", and its characters from the third on, "12", give
             // i_numero.
-            int i = sFile.LastIndexOf("\\");
+            int i = sFile.LastIndexOfAny("\\/".ToCharArray());
             string bP = sFile.Substring(i + 1);
             bP = bP.ToUpper();
             bP = bP.Replace(".CSV", "");
