@@ -27,10 +27,9 @@ public class ExcelInterop
     {
         try
         {
-            // The created COM object must support Excel.Application, or the cast throws and Start
-            // returns false.
-            Type tp = Type.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046"));
-            oXL = (Excel.Application)Activator.CreateInstance(tp);
+            // With the interop assembly this activates Excel's application class; if it can't be
+            // created, the exception makes Start return false.
+            oXL = new Excel.Application();
             oXL.Visible = bVisible;
             m_bStarted = true;
         }
@@ -278,6 +277,7 @@ public class ExcelInterop
         {
             // "3:7" addresses whole rows 3 to 7.
             oWB.ActiveSheet.Range[iStart.ToString() + ":" + iEnd.ToString()].Group();
+            b = true;
         }
         catch (Exception ex)
         {
@@ -923,6 +923,7 @@ public class ExcelInterop
         {
             string sPrev = oXL.ActivePrinter;
             oWB.PrintOut();
+            b = true;
         }
         catch (Exception ex)
         {
