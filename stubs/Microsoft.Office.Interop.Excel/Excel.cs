@@ -15,12 +15,12 @@ using X = DocumentFormat.OpenXml.Spreadsheet;
 
 namespace Microsoft.Office.Interop.Excel
 {
-    public enum XlSaveAction { xlSaveChanges, xlDoNotSaveChanges }
+    public enum XlSaveAction { xlDoNotSaveChanges }
     public enum XlHAlign { xlHAlignLeft, xlHAlignCenter, xlHAlignRight }
-    public enum XlColorIndex { xlColorIndexAutomatic, xlColorIndexNone }
+    public enum XlColorIndex { xlColorIndexAutomatic }
     public enum XlBordersIndex { xlEdgeLeft, xlEdgeTop, xlEdgeRight, xlEdgeBottom }
     public enum XlLineStyle { xlContinuous, xlLineStyleNone }
-    public enum XlInsertShiftDirection { xlShiftDown, xlShiftToRight }
+    public enum XlInsertShiftDirection { xlShiftDown }
 
     public class Application
     {
@@ -86,10 +86,9 @@ namespace Microsoft.Office.Interop.Excel
             Xlsx.Write(this);
         }
 
+        // Unsaved changes are dropped, whatever SaveChanges says: Save writes the file.
         public void Close(object SaveChanges = null, object Filename = null, object RouteWorkbook = null)
         {
-            if (SaveChanges is bool && (bool)SaveChanges || SaveChanges is XlSaveAction && (XlSaveAction)SaveChanges == XlSaveAction.xlSaveChanges)
-                Save();
             m_app.Workbooks.m_pBooks.Remove(this);
         }
 
@@ -341,19 +340,26 @@ namespace Microsoft.Office.Interop.Excel
 
         private static readonly Regex s_rxRef = new Regex(@"^\$?([A-Za-z]*)\$?(\d*)$");
 
-        // "B3", "A2:C4", "3:7" (whole rows) or "C:D" (whole columns), relative to this range.
+        // Relative to this range.
         public Range this[string Cell1]
         {
             get
             {
-                string[] p = Cell1.Split(':');
-                Match m1 = s_rxRef.Match(p[0].Trim());
-                Match m2 = s_rxRef.Match(p[p.Length - 1].Trim());
-                if (!m1.Success || !m2.Success || p.Length > 2)
-                    throw new ArgumentException("riferimento non valido: " + Cell1);
-                int c1 = Colonna(m1, 1), r1 = Riga(m1, 1), c2 = Colonna(m2, _Worksheet.MaxCol), r2 = Riga(m2, _Worksheet.MaxRow);
-                return new Range(m_ws, m_r1 + r1 - 1, m_c1 + c1 - 1, m_r1 + r2 - 1, m_c1 + c2 - 1);
+                int[] a = Area(Cell1);
+                return new Range(m_ws, m_r1 + a[0] - 1, m_c1 + a[1] - 1, m_r1 + a[2] - 1, m_c1 + a[3] - 1);
             }
+        }
+
+        // "B3", "A2:C4", "3:7" (whole rows) or "C:D" (whole columns) as first row, first
+        // column, last row, last column.
+        internal static int[] Area(string Cell1)
+        {
+            string[] p = Cell1.Split(':');
+            Match m1 = s_rxRef.Match(p[0].Trim());
+            Match m2 = s_rxRef.Match(p[p.Length - 1].Trim());
+            if (!m1.Success || !m2.Success || p.Length > 2)
+                throw new ArgumentException("riferimento non valido: " + Cell1);
+            return new[] { Riga(m1, 1), Colonna(m1, 1), Riga(m2, _Worksheet.MaxRow), Colonna(m2, _Worksheet.MaxCol) };
         }
 
         private static int Colonna(Match m, int iNone)

@@ -29,12 +29,6 @@ namespace Microsoft.Office.Interop.Excel
             return s + r;
         }
 
-        private static int[] Area(string s)
-        {
-            Range r = new _Worksheet(null, "").Range[s];
-            return new[] { r.m_r1, r.m_c1, r.m_r2, r.m_c2 };
-        }
-
         // Excel's colours are 0x00BBGGRR, the file's "FFRRGGBB".
         private static string Argb(uint c)
         {
@@ -77,7 +71,7 @@ namespace Microsoft.Office.Interop.Excel
                             ri.Outline = row.OutlineLevel.Value;
                         foreach (X.Cell cell in row.Elements<X.Cell>())
                         {
-                            int[] a = Area(cell.CellReference.Value);
+                            int[] a = Range.Area(cell.CellReference.Value);
                             CellData d = ws.Cell(a[0], a[1]);
                             string v = cell.CellValue == null ? null : cell.CellValue.Text;
                             X.CellValues? t = cell.DataType == null ? (X.CellValues?)null : cell.DataType.Value;
@@ -98,7 +92,7 @@ namespace Microsoft.Office.Interop.Excel
                         }
                     }
                     foreach (X.MergeCell m in w.Descendants<X.MergeCell>())
-                        ws.m_merges.Add(Area(m.Reference.Value));
+                        ws.m_merges.Add(Range.Area(m.Reference.Value));
                     foreach (X.RowBreaks rb in w.Elements<X.RowBreaks>())
                         foreach (X.Break b in rb.Elements<X.Break>())
                             ws.m_breaks.Add((int)b.Id.Value + 1);

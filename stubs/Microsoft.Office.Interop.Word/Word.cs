@@ -11,9 +11,7 @@ namespace Microsoft.Office.Interop.Word
 {
     public enum WdSaveOptions
     {
-        wdDoNotSaveChanges = 0,
-        wdPromptToSaveChanges = -2,
-        wdSaveChanges = -1
+        wdDoNotSaveChanges
     }
 
     public class Application

@@ -63,13 +63,16 @@ namespace xbrl2docx.Tests {
 
       ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "xbrl2docx.exe") + "\" -i=" + Percorso("in.ini"));
       psi.UseShellExecute = false;
+      psi.RedirectStandardError = true;
       psi.EnvironmentVariables["MONO_IOMAP"] = "all";
       using (Process p = Process.Start(psi)) {
 
+        System.Threading.Tasks.Task<string> t_err = p.StandardError.ReadToEndAsync();
         bool b_fine = p.WaitForExit(120000);
         if (!b_fine)
           p.Kill();
         Assert.True(b_fine, "il programma non si e' chiuso da solo");
+        Assert.True(p.ExitCode == 0, t_err.Result);
       }
     }
   }
