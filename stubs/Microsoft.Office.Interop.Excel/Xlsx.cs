@@ -164,9 +164,10 @@ namespace Microsoft.Office.Interop.Excel
                     wsp.Worksheet = Foglio(ws, s =>
                     {
                         uint i;
-                        if (!pIndici.TryGetValue(s.Key(), out i))
+                        string k = s.Key();
+                        if (!pIndici.TryGetValue(k, out i))
                         {
-                            pIndici[s.Key()] = i = (uint)pStili.Count;
+                            pIndici[k] = i = (uint)pStili.Count;
                             pStili.Add(s);
                         }
                         return i;

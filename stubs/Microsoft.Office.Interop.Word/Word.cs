@@ -93,29 +93,27 @@ namespace Microsoft.Office.Interop.Word
 
         public Table this[int Index]
         {
-            get { return new Table(m_main.Document.Body.Elements<DocumentFormat.OpenXml.Wordprocessing.Table>().ElementAt(Index - 1), m_main); }
+            get { return new Table(m_main.Document.Body.Elements<DocumentFormat.OpenXml.Wordprocessing.Table>().ElementAt(Index - 1)); }
         }
     }
 
     public class Table
     {
         private readonly DocumentFormat.OpenXml.Wordprocessing.Table m_table;
-        private readonly MainDocumentPart m_main;
 
-        internal Table(DocumentFormat.OpenXml.Wordprocessing.Table table, MainDocumentPart main)
+        internal Table(DocumentFormat.OpenXml.Wordprocessing.Table table)
         {
             m_table = table;
-            m_main = main;
         }
 
         public Rows Rows
         {
-            get { return new Rows(m_table, m_main); }
+            get { return new Rows(m_table); }
         }
 
         public Range Range
         {
-            get { return new Range(m_table, m_main); }
+            get { return new Range(m_table); }
         }
 
         public Cell Cell(int Row, int Column)
@@ -132,12 +130,10 @@ namespace Microsoft.Office.Interop.Word
     public class Rows
     {
         private readonly DocumentFormat.OpenXml.Wordprocessing.Table m_table;
-        private readonly MainDocumentPart m_main;
 
-        internal Rows(DocumentFormat.OpenXml.Wordprocessing.Table table, MainDocumentPart main)
+        internal Rows(DocumentFormat.OpenXml.Wordprocessing.Table table)
         {
             m_table = table;
-            m_main = main;
         }
 
         public int Count
@@ -147,7 +143,7 @@ namespace Microsoft.Office.Interop.Word
 
         public Row this[int Index]
         {
-            get { return new Row(m_table.Elements<TableRow>().ElementAt(Index - 1), m_main); }
+            get { return new Row(m_table.Elements<TableRow>().ElementAt(Index - 1)); }
         }
 
         // The new row is a copy of the last one with its texts emptied.
@@ -157,36 +153,32 @@ namespace Microsoft.Office.Interop.Word
             foreach (Text t in tr.Descendants<Text>())
                 t.Text = "";
             m_table.AppendChild(tr);
-            return new Row(tr, m_main);
+            return new Row(tr);
         }
     }
 
     public class Row
     {
         private readonly TableRow m_row;
-        private readonly MainDocumentPart m_main;
 
-        internal Row(TableRow row, MainDocumentPart main)
+        internal Row(TableRow row)
         {
             m_row = row;
-            m_main = main;
         }
 
         public Cells Cells
         {
-            get { return new Cells(m_row, m_main); }
+            get { return new Cells(m_row); }
         }
     }
 
     public class Cells
     {
         private readonly TableRow m_row;
-        private readonly MainDocumentPart m_main;
 
-        internal Cells(TableRow row, MainDocumentPart main)
+        internal Cells(TableRow row)
         {
             m_row = row;
-            m_main = main;
         }
 
         public int Count
@@ -196,24 +188,22 @@ namespace Microsoft.Office.Interop.Word
 
         public Cell this[int Index]
         {
-            get { return new Cell(m_row.Elements<TableCell>().ElementAt(Index - 1), m_main); }
+            get { return new Cell(m_row.Elements<TableCell>().ElementAt(Index - 1)); }
         }
     }
 
     public class Cell
     {
         private readonly TableCell m_cell;
-        private readonly MainDocumentPart m_main;
 
-        internal Cell(TableCell cell, MainDocumentPart main)
+        internal Cell(TableCell cell)
         {
             m_cell = cell;
-            m_main = main;
         }
 
         public Range Range
         {
-            get { return new Range(m_cell, m_main); }
+            get { return new Range(m_cell); }
         }
     }
 
@@ -224,12 +214,10 @@ namespace Microsoft.Office.Interop.Word
     public class Range
     {
         private readonly OpenXmlElement m_el;
-        private readonly MainDocumentPart m_main;
 
-        internal Range(OpenXmlElement el, MainDocumentPart main)
+        internal Range(OpenXmlElement el)
         {
             m_el = el;
-            m_main = main;
         }
 
         // As in Word, a cell's text ends with the end-of-cell marks "\r\a".
@@ -256,10 +244,11 @@ namespace Microsoft.Office.Interop.Word
         // The file, HTML here, replaces the range as an altChunk: Word imports it on opening.
         public void InsertFile(string FileName)
         {
-            AlternativeFormatImportPart part = m_main.AddAlternativeFormatImportPart(AlternativeFormatImportPartType.Html);
+            MainDocumentPart main = m_el.Ancestors<DocumentFormat.OpenXml.Wordprocessing.Document>().First().MainDocumentPart;
+            AlternativeFormatImportPart part = main.AddAlternativeFormatImportPart(AlternativeFormatImportPartType.Html);
             using (FileStream fs = File.OpenRead(FileName))
                 part.FeedData(fs);
-            m_el.InsertBeforeSelf(new AltChunk { Id = m_main.GetIdOfPart(part) });
+            m_el.InsertBeforeSelf(new AltChunk { Id = main.GetIdOfPart(part) });
             m_el.Remove();
         }
     }
