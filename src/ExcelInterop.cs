@@ -82,11 +82,12 @@ public class ExcelInterop
             if (bQuit)
             {
                 // The workbook is saved first, then closed, then the application quits. The fields
-                // are nulled so later calls see no workbook.
+                // are cleared so later calls see no workbook and OpenFile starts Excel again.
                 oWB.Close(Type.Missing, Type.Missing, Type.Missing);
                 oWB = null;
                 oXL.Quit();
                 oXL = null;
+                m_bStarted = false;
             }
         }
         catch
@@ -105,6 +106,8 @@ public class ExcelInterop
             if (oXL != null)
             {
                 oXL.Quit();
+                oXL = null;
+                m_bStarted = false;
             }
             return true;
         }
@@ -174,8 +177,9 @@ public class ExcelInterop
     }
 
     /// <summary>
-    /// iType only reports whether a comma was present. Dots are removed and commas become decimal
-    /// points in both cases, so "1.234,56" becomes "1234.56" before Base.Atodf.
+    /// iType reports whether a comma was present. With a comma, dots are removed and the comma
+    /// becomes the decimal point, so "1.234,56" becomes "1234.56" before Base.Atodf; without one,
+    /// the dot is the decimal point and "12.5" stays as it is.
     /// </summary>
     private double ValueOf(string s, out int iType)
     {
@@ -183,8 +187,11 @@ public class ExcelInterop
             iType = 1;    // Europeo
         else
             iType = 0;	// Americano
-        s = s.Replace(".", "");
-        s = s.Replace(",", ".");
+        if (iType == 1)
+        {
+            s = s.Replace(".", "");
+            s = s.Replace(",", ".");
+        }
         return Base.Atodf(s);
     }
 
@@ -253,9 +260,10 @@ public class ExcelInterop
         {
             string spec = ColumnSpecs(iCol, iRow);
             Excel.Range r = oWB.ActiveSheet.Range[spec];
-            // r.Value is dynamic. An empty cell yields null. A numeric or date value can't be
-            // assigned to a string, so the catch returns "".
-            s = r.Value;
+            // r.Value is dynamic. An empty cell yields null. A numeric or date value is returned as
+            // its text.
+            object o = r.Value;
+            s = o == null ? null : o.ToString();
         }
         catch
         {
@@ -688,9 +696,9 @@ public class ExcelInterop
             string spec = ColumnSpecs(iCol, iRow);
             Excel.Range r = oWB.ActiveSheet.Range[spec];
             CellStyles(r, crBack, crFore, bBold, bItalic);
+            r.Value = sValue;
             if (bAutoFit)
                 r.EntireRow.AutoFit();
-            r.Value = sValue;
             if (iAlign != -1)
                 switch (iAlign)
                 {
@@ -718,9 +726,9 @@ public class ExcelInterop
             string spec = ColumnSpecs(iCol, iRow);
             Excel.Range r = oWB.ActiveSheet.Range[spec];
             CellStyles(r, bBold, bItalic);
+            r.Value = sValue;
             if (bAutoFit)
                 r.EntireRow.AutoFit();
-            r.Value = sValue;
             if (iAlign != -1)
                 switch (iAlign)
                 {
@@ -763,9 +771,14 @@ public class ExcelInterop
             }
             if (w != w0)
                 r.EntireColumn.ColumnWidth = w;
-            if (bAutoFit || iMergeCount > 0)
-                r.EntireRow.AutoFit();
+            // The value is written and wrapped before the row is autofitted, so the height fits the
+            // text.
             r.Value = sValue;
+            if (bAutoFit || iMergeCount > 0)
+            {
+                r.WrapText = true;
+                r.EntireRow.AutoFit();
+            }
             // Height is read while the first column still has the combined width, before the width
             // is restored and the cells are merged.
             iReqrdHeight = r.EntireRow.Height;
@@ -971,8 +984,8 @@ public class ExcelInterop
         try
         {
             Excel._Worksheet sheet = oWB.Sheets[iSheet];
-            //Copy the existing sheet
-            sheet.Copy(sheet, Type.Missing);
+            //Copy the existing sheet after the last one
+            sheet.Copy(Type.Missing, oWB.Sheets[oWB.Sheets.Count]);
             b = true;
         }
         catch (Exception ex)

@@ -31,10 +31,9 @@ namespace Esempio {
       xl.SetSheetName(1, "Esempio");
       xl.Save(true);
 
-      // Save(true) closes Excel, so the file is read back with a new instance.
-      xl = new ExcelInterop();
+      // Save(true) closes Excel; OpenFile starts it again to read the file back.
       xl.OpenFile(args[0], false);
-      Console.WriteLine("Esempio!A1 = " + xl.GetCellValue(1, 1) + ", A4 = " + xl.GetCellValue(4, 1));
+      Console.WriteLine("Esempio!A1 = " + xl.GetCellValue(1, 1) + ", B1 = " + xl.GetCellValue(1, 2) + ", A4 = " + xl.GetCellValue(4, 1));
       xl.Quit();
 
       Anagrafici a = new Anagrafici();

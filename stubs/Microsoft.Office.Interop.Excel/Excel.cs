@@ -31,6 +31,8 @@ namespace Microsoft.Office.Interop.Excel
         public Workbooks Workbooks { get; }
         // The rows that Range.Copy() put on the clipboard, for Range.Insert.
         internal _Worksheet m_clip;
+        // As with Excel, an application that has quit opens no more workbooks.
+        internal bool m_bChiusa;
 
         public Application()
         {
@@ -40,6 +42,7 @@ namespace Microsoft.Office.Interop.Excel
         public void Quit()
         {
             Workbooks.m_pBooks.Clear();
+            m_bChiusa = true;
         }
     }
 
@@ -57,6 +60,8 @@ namespace Microsoft.Office.Interop.Excel
                               object WriteResPassword, object IgnoreReadOnlyRecommended, object Origin, object Delimiter,
                               object Editable, object Notify, object Converter, object AddToMru, object Local, object CorruptLoad)
         {
+            if (m_app.m_bChiusa)
+                throw new InvalidOperationException("l'applicazione è chiusa");
             _Workbook wb = new _Workbook(m_app, Path.GetFullPath(Filename));
             m_pBooks.Add(wb);
             return wb;

@@ -112,10 +112,14 @@ namespace xbrl2docx.Tests {
       Assert.True(xl.Save(true));
       Assert.False(xl.Save(false));
 
-      xl = Apri();
+      // After Save(true) and after Quit, the same instance starts Excel again.
+      Assert.True(xl.OpenFile(m_sFile, false));
       Assert.Equal("stampato", xl.GetCellValue(1, 1));
       Assert.True(xl.SetCellValue(1, 1, "non salvato"));
       Assert.True(xl.Quit());
+      Assert.True(xl.OpenFile(m_sFile, false));
+      Assert.Equal("stampato", xl.GetCellValue(1, 1));
+      xl.Quit();
       using (SpreadsheetDocument doc = Salvato())
         Assert.Equal("stampato", Valore(Foglio(doc, "Foglio1"), "A1"));
     }
@@ -130,8 +134,7 @@ namespace xbrl2docx.Tests {
       Assert.True(xl.RigheColonne(1, out r0, out c0, out nr, out nc));
       Assert.Equal(new[] { 1, 1, 5, 4 }, new[] { r0, c0, nr, nc });
       Assert.Equal("x", xl.GetCellValue(2, 2));
-      // A number can't be assigned to the string, so GetCellValue gives "".
-      Assert.Equal("", xl.GetCellValue(5, 4));
+      Assert.Equal("5", xl.GetCellValue(5, 4));
       Assert.Null(xl.GetCellValue(9, 9));
       xl.Quit();
     }
@@ -159,8 +162,8 @@ namespace xbrl2docx.Tests {
       Assert.True(xl.SetSheetCellValue(1, 9, 1, "una riga di testo da andare a capo", 0xFFFFFF, 0, false, false, -1, out h));
       Assert.Equal(75, h);
       Assert.True(xl.SetCellValueAnHeight(10, 1, "unita su tre colonne larghe", 0xFFFFFF, 0, false, false, 1, 2, false, out h));
-      // The row is fitted before the value is written, so it keeps one line.
-      Assert.Equal(15, h);
+      // Wrapped at the three columns' width, the text takes two lines.
+      Assert.Equal(30, h);
       Assert.True(xl.AccorpaCelle(11, 1, 11, 2));
       Assert.True(xl.ShowColumn(1, "E1", false));
       Assert.True(xl.Save(true));
@@ -245,12 +248,12 @@ namespace xbrl2docx.Tests {
       Assert.False(xl.SelectCell("A1", "Foglio1"));
       Assert.True(xl.SetCellValue(1, 2, "sul secondo"));
       Assert.True(xl.CopySheet2End(1));
-      // The copy goes before the sheet copied.
-      Assert.True(xl.SetSheetName(1, "Copia"));
+      // The copy goes after the last sheet.
+      Assert.True(xl.SetSheetName(3, "Copia"));
       Assert.True(xl.CopyAndPasteRange("Copia", "A1:B2", "Foglio2", 5, 3));
       Assert.True(xl.AddPageBreak("Foglio2", 4, 1));
       Assert.True(xl.DeleteSheet("Foglio1"));
-      Assert.True(xl.DeleteSheet(1));
+      Assert.True(xl.DeleteSheet(2));
       Assert.False(xl.DeleteSheet(1));
       Assert.True(xl.Save(true));
 
@@ -274,6 +277,7 @@ namespace xbrl2docx.Tests {
       Assert.Equal("AB5", xl.ColumnSpecs(28, 5));
       Assert.Equal("A2:C4", xl.ColumnSpecs(1, 2, 3, 4));
       Assert.Equal(1234.56, xl.ValueOfNumericString("1.234,56"));
+      Assert.Equal(12.5, xl.ValueOfNumericString("12.5"));
       Assert.Equal(0, xl.ValueOfNumericString("abc"));
     }
 
