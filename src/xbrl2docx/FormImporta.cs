@@ -546,7 +546,7 @@ namespace xbrl2docx {
 
         ctx_curr_d = "d_" + s.Substring(2).ToLower();
         ctx_curr_i = "i_" + s.Substring(2).ToLower();
-        s_id_i = s.Substring(2).ToLower();
+        s_id_i = s.Substring(2);
       }
       else
         return false;
@@ -559,7 +559,7 @@ namespace xbrl2docx {
         if (nome_a.s_name == "context") {
 
           // The suffix style needs an exact id match on the duration context. The prefix style
-          // accepts any context whose id contains the lowercased part after the prefix.
+          // accepts any context whose id contains the part after the prefix, in its own case.
           if ((s_id_d != null && s_id == s_id_d) ||
               (s_id_i != null && s_id.IndexOf(s_id_i) >= 0)) {
 
@@ -934,7 +934,8 @@ namespace xbrl2docx {
           s_html = s_html.Substring(0, p3) + "<tbody>" + s_header_tr + s_html.Substring(p5 + 7);
 
           b_done = true;
-          p2 = p6;
+          // p6 was found before the edit, so it moves back by what the edit took out.
+          p2 = p6 - (p5 - p3 - s_header_tr.Length);
         }
 
         if (b_done) {
@@ -958,6 +959,7 @@ namespace xbrl2docx {
 
       s_msg = "";
       string sTmp = "";
+      XmlReader pReader = null;
       try {
 
         System.Xml.XmlReaderSettings pSettings = new XmlReaderSettings();
@@ -969,10 +971,12 @@ namespace xbrl2docx {
 
         sTmp = Path.GetTempPath() + Guid.NewGuid().ToString()  + ".xml";
         File.WriteAllText(sTmp, sTxtXZml);
-        XmlReader pReader = XmlReader.Create(sTmp, pSettings);
+        pReader = XmlReader.Create(sTmp, pSettings);
+        xmlnode n = xmlnode.create(ref pReader);
+        pReader.Close();
 
         Base.DeleteFile(sTmp);
-        return xmlnode.create(ref pReader);
+        return n;
       } catch (Exception ex) {
 
         // Any read or parse failure returns null, with the parser message added to s_msg.
@@ -980,6 +984,8 @@ namespace xbrl2docx {
         if (ex.Message != "")
           s_msg = s_msg + ": " + ex.Message;
 
+        if (pReader != null)
+          pReader.Close();
         if (sTmp != "")
           Base.DeleteFile(sTmp);
       }

@@ -26,11 +26,14 @@ namespace xbrl2docx.Tests {
     const string s_contesti =
       "<context id='I_2018'><period><instant>2018-12-31</instant></period></context>" +
       "<context id='D_2018'><period><startDate>2018-01-01</startDate><endDate>2018-12-31</endDate></period></context>" +
-      "<context id='Ab_d'><period><startDate>2017-02-01</startDate><endDate>2018-01-31</endDate></period></context>";
+      "<context id='Ab_d'><period><startDate>2017-02-01</startDate><endDate>2018-01-31</endDate></period></context>" +
+      "<context id='I_Cor'><period><instant>2019-12-31</instant></period></context>" +
+      "<context id='D_Cor'><period><startDate>2019-01-01</startDate><endDate>2019-12-31</endDate></period></context>";
 
     [Theory]
     [InlineData("<itcc-ci:DatiAnagraficiDenominazione contextRef='D_2018'>X</itcc-ci:DatiAnagraficiDenominazione>", "d_2018", "i_2018", "2018-01-01")]
     [InlineData("<itcc-ci:DatiAnagraficiPartitaIva contextRef='Ab_i'>1</itcc-ci:DatiAnagraficiPartitaIva>", "ab_d", "ab_i", "2017-02-01")]
+    [InlineData("<itcc-ci:DatiAnagraficiDenominazione contextRef='I_Cor'>X</itcc-ci:DatiAnagraficiDenominazione>", "d_cor", "i_cor", "2019-01-01")]
     [InlineData("<itcc-ci:DatiAnagraficiPartitaIva contextRef='ctx'>1</itcc-ci:DatiAnagraficiPartitaIva>", "", "", "")]
     public void reperisci_date_contesto_con_i_due_stili_di_id(string s_voce, string s_d, string s_i, string s_ini) {
 
