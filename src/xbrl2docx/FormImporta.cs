@@ -872,7 +872,6 @@ namespace xbrl2docx {
                 }
               }
               m_wi.insert_td_descr(iCnt, s_des, s_all);
-              int i_ntb = m_wi.num_of_tables();
             }
           }
         }
@@ -947,9 +946,8 @@ namespace xbrl2docx {
           doc.LoadXml("<div>" + s_html.Replace("&nbsp;", "&#160;") + "</div>");
         }
 
-      } catch (Exception e) {
+      } catch {
 
-        s_html = e.Message;
         s_html = s_ret;
       }
       return s_html;
@@ -964,13 +962,13 @@ namespace xbrl2docx {
 
         System.Xml.XmlReaderSettings pSettings = new XmlReaderSettings();
 
-        string sTxtXZml = File.ReadAllText(sFileXml);
+        string sTxtXml = File.ReadAllText(sFileXml);
 
         // Escaped so that the XML parser accepts it. Values then carry the literal text "&nbsp;".
-        sTxtXZml = sTxtXZml.Replace("&nbsp;", "&amp;nbsp;"); // html 
+        sTxtXml = sTxtXml.Replace("&nbsp;", "&amp;nbsp;"); // html 
 
         sTmp = Path.GetTempPath() + Guid.NewGuid().ToString()  + ".xml";
-        File.WriteAllText(sTmp, sTxtXZml);
+        File.WriteAllText(sTmp, sTxtXml);
         pReader = XmlReader.Create(sTmp, pSettings);
         xmlnode n = xmlnode.create(ref pReader);
         pReader.Close();

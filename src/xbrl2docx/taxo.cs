@@ -170,10 +170,10 @@ namespace xbrl2docx
             // "...\tb12.csv" gives "TB12", and its characters from the third on, "12", give
             // i_numero.
             int i = sFile.LastIndexOfAny("\\/".ToCharArray());
-            string bP = sFile.Substring(i + 1);
-            bP = bP.ToUpper();
-            bP = bP.Replace(".CSV", "");
-            int iNumero = Base.Atoi(bP.Substring(2));
+            string s_tp = sFile.Substring(i + 1);
+            s_tp = s_tp.ToUpper();
+            s_tp = s_tp.Replace(".CSV", "");
+            int iNumero = Base.Atoi(s_tp.Substring(2));
             string s;
             int i_extra_riga = 0;
             while ((s = sr.ReadLine()) != null)
@@ -207,7 +207,7 @@ namespace xbrl2docx
                             if (tmp != null)
                             {
                                 prospetto p = new prospetto();
-                                p.s_tp = bP;
+                                p.s_tp = s_tp;
                                 p.i_numero = iNumero;
                                 p.b_prev = b_prev;
                                 p.i_colonna = i;
