@@ -33,9 +33,8 @@ public class ExcelInterop
             oXL.Visible = bVisible;
             m_bStarted = true;
         }
-        catch (Exception ex)
+        catch
         {
-            string s = ex.Message;
             return false;
         }
         return true;
@@ -64,7 +63,7 @@ public class ExcelInterop
                                      Type.Missing,
                                      Type.Missing,
                                      Type.Missing,
-                                     Type.Missing) as Excel._Workbook;
+                                     Type.Missing);
         }
         catch
         {
@@ -135,7 +134,7 @@ public class ExcelInterop
         {
             int modulo = (dividend - 1) % 26;
             columnName = Convert.ToChar(65 + modulo).ToString() + columnName;
-            dividend = (int)((dividend - modulo) / 26);
+            dividend = (dividend - modulo) / 26;
         }
         return columnName;
     }
@@ -287,9 +286,8 @@ public class ExcelInterop
             oWB.ActiveSheet.Range[iStart.ToString() + ":" + iEnd.ToString()].Group();
             b = true;
         }
-        catch (Exception ex)
+        catch
         {
-            string s = ex.Message;
         }
         return b;
     }
@@ -373,9 +371,8 @@ public class ExcelInterop
                 }
             b = true;
         }
-        catch (Exception e)
+        catch
         {
-            string sr = e.Message;
         }
         return b;
     }
@@ -383,7 +380,7 @@ public class ExcelInterop
     {
         return SetCellValueWithIndent(ColumnSpecs(iCol, iRow), sValue, iIndent);
     }
-    public bool SetCellValueWithIndent(string sCell, string sValue, int iIndet)
+    public bool SetCellValueWithIndent(string sCell, string sValue, int iIndent)
     {
         if (oWB == null) return false;
         if (sValue == null) return true;
@@ -392,7 +389,7 @@ public class ExcelInterop
         {
             Excel.Range r = oWB.ActiveSheet.Range[sCell];
             r.Value = sValue;
-            r.IndentLevel = iIndet;
+            r.IndentLevel = iIndent;
             b = true;
         }
         catch
@@ -413,9 +410,8 @@ public class ExcelInterop
             r.Formula = sValue;
             b = true;
         }
-        catch (Exception ex)
+        catch
         {
-            string s = ex.Message;
         }
         return b;
     }
@@ -439,9 +435,8 @@ public class ExcelInterop
 
             Excel.Range r = oWB.ActiveSheet.Range[sCell];
             // dVal is given in percent units: 12.5 is stored as 0.125 and shown as "12.50%".
-            r.Value = (double)(dVal / 100);
-            string nf = "0.00%";
-            r.NumberFormat = nf;
+            r.Value = dVal / 100;
+            r.NumberFormat = "0.00%";
             if (bRightAlign)
                 r.HorizontalAlignment = Excel.XlHAlign.xlHAlignRight;
             else
@@ -556,9 +551,8 @@ public class ExcelInterop
             r.Font.Italic = bItalic;
             r.Font.Bold = bBold;
         }
-        catch (Exception ex)
+        catch
         {
-            string s = ex.Message;
         }
     }
     private void CellStyles(Excel.Range r, bool bBold, bool bItalic)
@@ -568,9 +562,8 @@ public class ExcelInterop
             r.Font.Italic = bItalic;
             r.Font.Bold = bBold;
         }
-        catch (Exception ex)
+        catch
         {
-            string s = ex.Message;
         }
     }
     public bool ShowColumn(int iSheet, string sCol, bool bShow)
@@ -585,9 +578,8 @@ public class ExcelInterop
             r.EntireColumn.Hidden = !bShow;
             b = true;
         }
-        catch (Exception ex)
+        catch
         {
-            string s = ex.Message;
         }
         return b;
     }
@@ -604,7 +596,6 @@ public class ExcelInterop
         {
             string spec = ColumnSpecs(iCol, iRow);
             Excel.Range r = (iSheet > 0 ? oWB.Sheets[iSheet] : oWB.ActiveSheet).Range[spec];
-            double d = r.EntireColumn.ColumnWidth;
             CellStyles(r, crBack, crFore, bBold, bItalic);
             // Wrapping is turned on after the value is written, then the row is autofitted, so the
             // returned height is the row height in points for the text wrapped in the current
@@ -623,9 +614,8 @@ public class ExcelInterop
                 }
             b = true;
         }
-        catch (Exception ex)
+        catch
         {
-            string s = ex.Message;
         }
         return b;
     }
@@ -678,9 +668,8 @@ public class ExcelInterop
             }
             b = true;
         }
-        catch (Exception ex)
+        catch
         {
-            string s = ex.Message;
         }
         return b;
     }
@@ -708,9 +697,8 @@ public class ExcelInterop
                 }
             b = true;
         }
-        catch (Exception ex)
+        catch
         {
-            string s = ex.Message;
         }
         return b;
     }
@@ -738,9 +726,8 @@ public class ExcelInterop
                 }
             b = true;
         }
-        catch (Exception ex)
+        catch
         {
-            string s = ex.Message;
         }
         return b;
     }
@@ -800,9 +787,8 @@ public class ExcelInterop
                 }
             b = true;
         }
-        catch (Exception ex)
+        catch
         {
-            string s = ex.Message;
         }
         return b;
     }
@@ -875,9 +861,8 @@ public class ExcelInterop
                 r.HorizontalAlignment = Excel.XlHAlign.xlHAlignRight;
             b = true;
         }
-        catch (Exception ex)
+        catch
         {
-            string s = ex.Message;
         }
         return b;
     }
@@ -892,9 +877,8 @@ public class ExcelInterop
             oWB.ActiveSheet.Range[spec].EntireRow.Delete(Type.Missing);
             b = true;
         }
-        catch (Exception ex)
+        catch
         {
-            string s = ex.Message;
         }
         return b;
     }
@@ -934,13 +918,11 @@ public class ExcelInterop
         bool b = false;
         try
         {
-            string sPrev = oXL.ActivePrinter;
             oWB.PrintOut();
             b = true;
         }
-        catch (Exception ex)
+        catch
         {
-            string s = ex.Message;
         }
         return b;
     }
@@ -956,9 +938,8 @@ public class ExcelInterop
             oXL.DisplayAlerts = true;
             b = true;
         }
-        catch (Exception ex)
+        catch
         {
-            string s = ex.Message;
         }
         return b;
     }
@@ -972,9 +953,8 @@ public class ExcelInterop
             oXL.DisplayAlerts = true;
             b = true;
         }
-        catch(Exception ex)
+        catch
         {
-            string s = ex.Message;
         }
         return b;
     }
@@ -988,9 +968,8 @@ public class ExcelInterop
             sheet.Copy(Type.Missing, oWB.Sheets[oWB.Sheets.Count]);
             b = true;
         }
-        catch (Exception ex)
+        catch
         {
-            string s = ex.Message;
         }
         return b;
     }
@@ -1002,9 +981,8 @@ public class ExcelInterop
             oWB.Sheets[iSheet].Name = sName;
             b = true;
         }
-        catch (Exception ex)
+        catch
         {
-            string s = ex.Message;
         }
         return b;
     }
@@ -1035,9 +1013,8 @@ public class ExcelInterop
             r1.Copy(r2);
             b = true;
         }
-        catch(Exception ex)
+        catch
         {
-            string s = ex.Message;
         }
         return b;
     }
@@ -1052,9 +1029,8 @@ public class ExcelInterop
             sheet.HPageBreaks.Add(r);
             b = true;
         }
-        catch(Exception ex)
+        catch
         {
-            string s = ex.Message;
         }
         return b;
     }
@@ -1077,9 +1053,8 @@ public class ExcelInterop
             r2.Insert(Excel.XlInsertShiftDirection.xlShiftDown);
             b = true;
         }
-        catch(Exception ex)
+        catch
         {
-            string s = ex.Message;
         }
         return b;
     }

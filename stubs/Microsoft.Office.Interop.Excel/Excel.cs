@@ -27,7 +27,6 @@ namespace Microsoft.Office.Interop.Excel
         public bool Visible { get; set; }
         public bool ScreenUpdating { get; set; } = true;
         public bool DisplayAlerts { get; set; } = true;
-        public string ActivePrinter { get { return "File di testo"; } }
         public Workbooks Workbooks { get; }
         // The rows that Range.Copy() put on the clipboard, for Range.Insert.
         internal _Worksheet m_clip;
